@@ -1,0 +1,31 @@
+using HarmonyLib;
+using System;
+
+namespace GuckCollector.Functions
+{
+    [HarmonyPatch(typeof(GuckCollector), "Awake")]
+    public class GuckCollectorPatch
+    {
+        /// <summary>
+        /// Copies the current settings into each instance at Awake and keeps them live.
+        /// </summary>
+        public static void Postfix(ref float ___m_secPerUnit, ref int ___m_maxGuck, GuckCollector __instance)
+        {
+            // Each instance adds handlers that are never removed, so destroyed instances stay
+            // referenced by the config entry.
+            Plugin._secPerUnit.SettingChanged += new EventHandler((object a, EventArgs c) =>
+            {
+                __instance.m_secPerUnit = Plugin._secPerUnit.Value;
+                return;
+            });
+            ___m_secPerUnit = Plugin._secPerUnit.Value;
+
+            Plugin._maxGuck.SettingChanged += new EventHandler((object a, EventArgs c) =>
+            {
+                __instance.m_maxGuck = Plugin._maxGuck.Value;
+                return;
+            });
+            ___m_maxGuck = Plugin._maxGuck.Value;
+        }
+    }
+}
