@@ -134,4 +134,13 @@ namespace GuckCollector
         }
 
     }
+
+    /// <summary>
+    /// On or Off, for the lock entry that ConfigSync reads.
+    /// </summary>
+    public enum Toggle
+    {
+        On = 1,
+        Off = 0
+    }
 }
