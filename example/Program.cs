@@ -51,7 +51,8 @@ public class Program
             case "use" when this.m_collector:
                 int before = GuckInWorld();
                 bool used = this.m_collector.GetComponent<Interactable>().Interact(this.m_player, false, false);
-                return $"{(used ? "used" : "not used")}, {GuckInWorld() - before} Guck dropped, {GuckInWorld()} lie in the world";
+                int after = GuckInWorld();
+                return $"{(used ? "used" : "not used")}, {after - before} Guck dropped, {after} lie in the world";
             default:
                 return c_usage;
         }

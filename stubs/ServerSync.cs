@@ -6,11 +6,10 @@ namespace ServerSync
 {
     public class ConfigSync
     {
-        public readonly string Name;
         public string DisplayName, CurrentVersion, MinimumRequiredVersion;
         private readonly List<object> m_entries = new List<object>();
         private object m_lockingEntry;
-        public ConfigSync(string name) => this.Name = name;
+        public ConfigSync(string name) { }
         public SyncedConfigEntry<T> AddConfigEntry<T>(ConfigEntry<T> configEntry) { var synced = new SyncedConfigEntry<T>(configEntry); this.m_entries.Add(synced); return synced; }
         public void AddLockingConfigEntry<T>(ConfigEntry<T> lockingConfig) => this.m_lockingEntry = lockingConfig;
     }
