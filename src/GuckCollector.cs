@@ -31,6 +31,8 @@ namespace GuckCollector
 		private Collider m_collider;
 		private Piece m_piece;
 		private bool m_connected;
+		internal EventHandler m_onSecPerUnit;
+		internal EventHandler m_onMaxGuck;
 
 		public void Awake()
 		{
@@ -53,6 +55,15 @@ namespace GuckCollector
 			this.m_nview.Register("RPC_UpdateEffects", new Action<long>(RPC_UpdateEffects));
 			// A random start offset spreads the 5-second ticks of many collectors across frames.
 			base.InvokeRepeating("UpdateTicks", UnityEngine.Random.Range(0f, 2f), 5f);
+		}
+
+		/// <summary>
+		/// Removes this instance's setting handlers, so an unloaded collector is let go.
+		/// </summary>
+		private void OnDestroy()
+		{
+			Plugin._secPerUnit.SettingChanged -= this.m_onSecPerUnit;
+			Plugin._maxGuck.SettingChanged -= this.m_onMaxGuck;
 		}
 
 		public string GetHoverText()

@@ -123,8 +123,12 @@ public class PluginTests
     {
         s_game.Answer("sack 64 -5");
         s_game.Answer("place 64 -5");
+        GuckCollector.GuckCollector unloaded = Collector;
+        UnityEngine.Object.Destroy(unloaded.gameObject);
+        s_game.Answer("place 64 -5");
         Edit("45", "3");
         Until(() => Collector.m_maxGuck == 3 && Collector.m_secPerUnit == 45f);
+        Assert.Equal(10, unloaded.m_maxGuck);
         Assert.Contains("/ 3 )", s_game.Answer("hover"));
         Edit("45", "99");
         Until(() => Collector.m_maxGuck == 50);
