@@ -1,5 +1,4 @@
 using BepInEx;
-using UnityEngine.SceneManagement;
 using HarmonyLib;
 using System.IO;
 using System.Linq;
@@ -9,8 +8,6 @@ using BepInEx.Configuration;
 using BepInEx.Logging;
 using GuckCollector.Functions;
 using ServerSync;
-using Debug = UnityEngine.Debug;
-using Logger = BepInEx.Logging.Logger;
 
 namespace GuckCollector
 {

@@ -1,6 +1,3 @@
-using Debug = UnityEngine.Debug;
-using Logger = BepInEx.Logging.Logger;
-
 namespace GuckCollector.Functions
 {
     public static class Logging
