@@ -161,9 +161,9 @@ namespace GuckCollector
 			this.m_spawnEffect.Create(this.m_spawnPoint.position, Quaternion.identity, null, 1f, -1);
 			for (int i = 0; i < level; i++)
 			{
-				Vector2 vector = UnityEngine.Random.insideUnitCircle * 0.5f;
+				Vector2 offset = UnityEngine.Random.insideUnitCircle * 0.5f;
 				// Each drop is raised 0.25 above the previous one so stacked drops don't overlap.
-				Vector3 position = this.m_spawnPoint.position + new Vector3(vector.x, 0.25f * (float)i, vector.y);
+				Vector3 position = this.m_spawnPoint.position + new Vector3(offset.x, 0.25f * (float)i, offset.y);
 				UnityEngine.Object.Instantiate<ItemDrop>(this.m_guckItem, position, Quaternion.identity);
 			}
 			this.ResetLevel();
@@ -175,10 +175,10 @@ namespace GuckCollector
 		private float GetTimeSinceLastUpdate()
 		{
 			// The default is the current time, so a missing stamp yields zero elapsed time.
-			long @long = this.m_nview.GetZDO().GetLong(ZDOVars.s_lastTime, ZNet.instance.GetTime().Ticks);
-			DateTime d = new DateTime(@long);
+			long lastTicks = this.m_nview.GetZDO().GetLong(ZDOVars.s_lastTime, ZNet.instance.GetTime().Ticks);
+			DateTime lastTime = new DateTime(lastTicks);
 			DateTime time = ZNet.instance.GetTime();
-			TimeSpan timeSpan = time - d;
+			TimeSpan timeSpan = time - lastTime;
 			// The stamp is updated on every call, so calling this consumes the elapsed time.
 			this.m_nview.GetZDO().Set(ZDOVars.s_lastTime, time.Ticks);
 			double totalSeconds = timeSpan.TotalSeconds;
@@ -224,8 +224,8 @@ namespace GuckCollector
 			{
 				foreach (Collider collider in Physics.OverlapSphere(base.transform.position, 0.3f))
 				{
-					Destructible component = collider.GetComponentInParent<Destructible>();
-					if (component && component.gameObject.name.ToLower().Contains("gucksack"))
+					Destructible destructible = collider.GetComponentInParent<Destructible>();
+					if (destructible && destructible.gameObject.name.ToLower().Contains("gucksack"))
 					{
 						this.m_connected = true;
 					}
@@ -238,17 +238,17 @@ namespace GuckCollector
 				float timeSinceLastUpdate = this.GetTimeSinceLastUpdate();
 				if (this.GetLevel() < this.m_maxGuck && m_connected)
 				{
-					float num2 = this.m_nview.GetZDO().GetFloat(ZDOVars.s_product, 0f);
-					num2 += timeSinceLastUpdate;
-					if (num2 > this.m_secPerUnit)
+					float product = this.m_nview.GetZDO().GetFloat(ZDOVars.s_product, 0f);
+					product += timeSinceLastUpdate;
+					if (product > this.m_secPerUnit)
 					{
 						// With m_secPerUnit 60 and 130s accrued, level rises by 2 and the 10s
 						// remainder is discarded.
-						int level = (int)(num2 / this.m_secPerUnit);
-						this.IncreaseLevel(level);
-						num2 = 0f;
+						int units = (int)(product / this.m_secPerUnit);
+						this.IncreaseLevel(units);
+						product = 0f;
 					}
-					this.m_nview.GetZDO().Set(ZDOVars.s_product, num2);
+					this.m_nview.GetZDO().Set(ZDOVars.s_product, product);
 				}
 			}
 			this.UpdateEffects();
@@ -262,8 +262,8 @@ namespace GuckCollector
 		public void UpdateEffects()
 		{
 			int level = this.GetLevel();
-			bool flag = level < this.m_maxGuck && m_connected;
-			this.m_enabledObject.SetActive(flag);
+			bool collecting = level < this.m_maxGuck && m_connected;
+			this.m_enabledObject.SetActive(collecting);
 			this.m_notEmpty.SetActive(level > 0);
 		}
 
@@ -286,8 +286,8 @@ namespace GuckCollector
 			{
 				return time;
 			}
-			float num = this.m_nview.GetZDO().GetFloat(ZDOVars.s_product, 0f);
-			float timeLeft = this.m_secPerUnit - num;
+			float product = this.m_nview.GetZDO().GetFloat(ZDOVars.s_product, 0f);
+			float timeLeft = this.m_secPerUnit - product;
 			// With 45.7s left this gives (int)45 / 60 = 0 and 45 % 60 = 45, shown as "( 00:45 )".
 			int minutes = Mathf.FloorToInt((int)timeLeft / 60);
 			int seconds = Mathf.FloorToInt((int)timeLeft % 60);
