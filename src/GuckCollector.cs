@@ -144,7 +144,7 @@ namespace GuckCollector
 
 		public void Extract()
 		{
-			this.m_nview.InvokeRPC("RPC_Extract", Array.Empty<object>());
+			this.m_nview.InvokeRPC("RPC_Extract");
 		}
 
 		/// <summary>
@@ -163,13 +163,13 @@ namespace GuckCollector
 			{
 				Vector2 offset = UnityEngine.Random.insideUnitCircle * 0.5f;
 				// Each drop is raised 0.25 above the previous one so stacked drops don't overlap.
-				Vector3 position = this.m_spawnPoint.position + new Vector3(offset.x, 0.25f * (float)i, offset.y);
+				Vector3 position = this.m_spawnPoint.position + new Vector3(offset.x, 0.25f * i, offset.y);
 				UnityEngine.Object.Instantiate<ItemDrop>(this.m_guckItem, position, Quaternion.identity);
 			}
 			this.ResetLevel();
 			// Every client refreshes its visuals, because the level changed only in the owner's
 			// ZDO.
-			this.m_nview.InvokeRPC(ZNetView.Everybody, "RPC_UpdateEffects", Array.Empty<object>());
+			this.m_nview.InvokeRPC(ZNetView.Everybody, "RPC_UpdateEffects");
 		}
 
 		private float GetTimeSinceLastUpdate()

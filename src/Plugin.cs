@@ -108,10 +108,9 @@ namespace GuckCollector
             _secPerUnit = config("2- General", "Duration", 60f, new ConfigDescription("How long does the collector would take to collect guck from infested trees, in seconds.", new AcceptableValueRange<float>(30f, 300f)));
             _maxGuck = config("2- General", "Max Capacity", 10, new ConfigDescription("Maximum capacity.", new AcceptableValueRange<int>(1, 50)));
 
-            Assembly assembly = Assembly.GetExecutingAssembly();
             // Patches are applied only after the config entries exist, since the patched Awake
             // reads them.
-            _harmony.PatchAll(assembly);
+            _harmony.PatchAll(Assembly.GetExecutingAssembly());
             ConfigWatcher();
         }
         private void OnDestroy()

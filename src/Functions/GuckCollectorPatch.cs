@@ -15,14 +15,12 @@ namespace GuckCollector.Functions
             Plugin._secPerUnit.SettingChanged += __instance.m_onSecPerUnit = new EventHandler((object sender, EventArgs e) =>
             {
                 __instance.m_secPerUnit = Plugin._secPerUnit.Value;
-                return;
             });
             ___m_secPerUnit = Plugin._secPerUnit.Value;
 
             Plugin._maxGuck.SettingChanged += __instance.m_onMaxGuck = new EventHandler((object sender, EventArgs e) =>
             {
                 __instance.m_maxGuck = Plugin._maxGuck.Value;
-                return;
             });
             ___m_maxGuck = Plugin._maxGuck.Value;
         }

@@ -7,8 +7,7 @@ namespace GuckCollector.Functions
         public static void Init(GameObject gameObject)
         {
             // Includes inactive children, so disabled effect objects are fixed as well.
-            Renderer[] gameObjectRenders = gameObject.GetComponentsInChildren<Renderer>(true);
-            foreach (var renderer in gameObjectRenders)
+            foreach (var renderer in gameObject.GetComponentsInChildren<Renderer>(true))
             {
                 if (renderer == null) continue;
                 foreach (var sharedMaterial in renderer.sharedMaterials)
